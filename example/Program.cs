@@ -1,0 +1,97 @@
+// The start, doing the Unity host's part with blank placeholder art (see README.md).
+using System;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Levels {
+	public static bool autopilot;
+
+	public static void Register () => Application.levels = new Action[] { Menu, Flight, Score };
+
+	// Prefabs are inactive objects.
+	static T Add<T> (string name, Component parent = null, bool active = true) where T : Component, new() {
+		var g = new GameObject (name);
+		g.transform.parent = parent?.transform;
+		g.SetActive (active);
+		return g.AddComponent<T> ();
+	}
+
+	public static void Menu () {
+		var load = Add<LoadLevel> ("Menu");
+		(load.level, Add<Button> ("Play").onClick, Add<Button> ("Quit").onClick) = (1, load.Load, load.Quit);
+	}
+
+	public static void Flight () {
+		var dino = Add<Dinomove> ("Dino");
+		(dino.autopilot, dino.crashClip, dino.music, dino.ambience) = (autopilot, new AudioClip (), Add<AudioSource> ("Music"), Add<AudioSource> ("Ambience"));
+		dino.gameObject.AddComponent<AudioSource> ();
+		dino.DinoAnim = Add<Animator> ("PteranodonGame", dino);
+		Add<MeshFilter> ("Wings", dino.DinoAnim);
+		var broken = Add<MeshFilter> ("BrokenCrystal", null, false);
+		for (int i = 0; i < 4; i++) {
+			Add<Rigidbody> ("Shard", broken).transform.localPosition = UnityEngine.Random.insideUnitSphere;
+		}
+		dino.brokenCrystal = broken.gameObject;
+		var follow = Add<CamFollow> ("Camera");
+		(follow.lookTarget, follow.mover) = (dino.transform, dino);
+		follow.gameObject.AddComponent<Camera> ().backgroundColor = new Color (0.1f, 0.1f, 0.2f);
+		follow.gameObject.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration> ();
+		Add<ControlDisplay> ("Controls").disp = Add<Image> ("Hint");
+		var crystal = Add<MeshCollider> ("Crystal", null, false);
+		crystal.sharedMesh = new Mesh { vertices = new[] { new Vector3 (1, 1, 1), new Vector3 (1, -1, -1), new Vector3 (-1, 1, -1), new Vector3 (-1, -1, 1) }, triangles = new[] { 0, 1, 2, 0, 3, 1, 0, 2, 3, 1, 3, 2 } };
+		var terrain = Add<MarchingCubes> ("Terrain");
+		(terrain.player, terrain.material, terrain.crystal) = (dino.transform, new Material (), crystal.gameObject);
+		Add<LoadLevel> ("Level");
+	}
+
+	public static void Score () {
+		var score = Add<Highscore> ("Highscore");
+		(score.scoreDisp, score.highScoreDisp, score.nameField, score.submitText) = (Add<Text> ("Score"), Add<Text> ("Highscores"), Add<Text> ("Name"), Add<Text> ("SubmitText"));
+		(score.nameTaken, score.submitButton) = (new GameObject ("NameTaken"), Add<Button> ("Submit"));
+		score.submitButton.onClick = score.SubmitName;
+		Add<LoadLevel> ("Level");
+	}
+
+	public static T One<T> () => UnityEngine.Object.FindObjectsOfType<T> ().FirstOrDefault ();
+	public static int Count (string name) => UnityEngine.Object.FindObjectsOfType<MeshCollider> ().Count (c => c.name == name);
+	public static void Click (string name) => UnityEngine.Object.FindObjectsOfType<Button> ().FirstOrDefault (b => b.name == name && b.interactable)?.onClick ();
+
+	public static void Frames (float seconds, bool paced = false) {
+		for (int i = 0; i < Math.Round (seconds * 60) && !Application.quit; i++) {
+			long due = Environment.TickCount64 + 16;
+			Application.Frame ();
+			Thread.Sleep (paced ? (int)Math.Max (0, due - Environment.TickCount64) : 0);
+		}
+	}
+
+	static string Screen () {
+		var (dino, score, hint) = (One<Dinomove> (), One<Highscore> (), One<ControlDisplay> ());
+		if (dino != null) {
+			return $"time {Time.timeSinceLevelLoad:0.0}  speed {dino.speed:0.0}  maxSpeed {Dinomove.maxSpeed:0.0}  position {dino.transform.position}  fov {One<Camera> ().fieldOfView:0}  chunks {Count ("Chunk")}  crystals {Count ("Crystal")}  hint {hint?.disp.color.a.ToString ("0.00") ?? "gone"}  music {dino.music.isPlaying}";
+		}
+		return score == null ? "menu: Play  Quit" : $"{score.scoreDisp.text}\n{score.highScoreDisp.text}\nname: {score.nameField.text}  taken {score.nameTaken.activeSelf}  Submit {score.submitButton.interactable}";
+	}
+
+	static void Main (string[] args) {
+		autopilot = args.Contains ("--autopilot");
+		Register ();
+		Application.LoadLevel (0);
+		for (string line = ""; !Application.quit && line != null; line = Console.ReadLine ()) {
+			string[] words = (line.Trim () + " ").Split (' ', 2);
+			string rest = words[1].Trim ();
+			if (words[0] == "hold") {
+				Input.axes[rest.Substring (0, rest.LastIndexOf (' '))] = float.Parse (rest.Substring (rest.LastIndexOf (' ')));
+			} else if (words[0] == "press") {
+				Input.down.Add (Enum.Parse<KeyCode> (rest));
+			} else if (words[0] == "type") {
+				One<Highscore> ()?.nameField.text = rest;
+			} else if (words[0] == "click") {
+				Click (rest);
+			}
+			Frames (words[0] == "wait" ? float.Parse (rest) : 1 / 60f, true);
+			Console.WriteLine ("level " + Application.loadedLevel + "  " + Screen ());
+		}
+	}
+}

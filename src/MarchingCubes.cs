@@ -1,0 +1,117 @@
+using UnityEngine;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using static System.MathF;
+
+/// <summary>
+/// A worker thread builds the cave in chunks of 16 units around the player by marching cubes, each
+/// split into six tetrahedra: a step of 2 (lod 0) within two chunks, else 4 (lod 1).
+/// </summary>
+public class MarchingCubes : MonoBehaviour {
+
+	public static bool running;
+	public static Thread thread;
+
+	public Transform player;
+	public Material material;
+	public GameObject crystal;
+
+	const int size = 16, view = 5;
+	Vector3 center;
+	// Built chunks, and dropped ones as entries without verts, in order.
+	ConcurrentQueue<MeshData> built = new ConcurrentQueue<MeshData> ();
+
+	void Start () {
+		running = true;
+		thread = new Thread (Work) { IsBackground = true };
+		thread.Start ();
+	}
+
+	void Update () {
+		center = player.position;
+		MeshData m;
+		while (built.TryDequeue (out m)) {
+			if (m.verts == null) {
+				if (m.chunk.obj != null) {
+					Destroy (m.chunk.obj);
+				}
+				continue;
+			}
+			Mesh mesh = new Mesh { vertices = m.verts, triangles = m.tris, uv = m.uvs, uv2 = m.uv2s, colors = m.colors };
+			GameObject obj = m.chunk.obj = new GameObject ("Chunk") { layer = 9 };
+			obj.transform.position = m.pos;
+			obj.AddComponent<MeshFilter> ().sharedMesh = mesh;
+			obj.AddComponent<MeshRenderer> ().material = material;
+			obj.AddComponent<MeshCollider> ().sharedMesh = mesh;
+			for (int i = 0; i < 2; i++) {
+				GameObject c = Instantiate (crystal, m.pos + m.verts[(int)Random.Range (0, m.verts.Length - 1)], Quaternion.identity) as GameObject;
+				c.transform.parent = obj.transform;
+			}
+		}
+	}
+
+	void Work () {
+		var chunks = new Dictionary<Vector3, Chunk> ();
+		while (running) {
+			Vector3 c = center * (1f / size);
+			var wanted = (from i in Enumerable.Range (0, 1331)
+				let p = new Vector3 (Floor (c.x) + i % 11 - view, Floor (c.y) + i / 11 % 11 - view, Floor (c.z) + i / 121 - view)
+				let d = (p + new Vector3 (0.5f, 0.5f, 0.5f) - c).magnitude
+				where d <= view
+				orderby d
+				select new ChunkData (p * size, d < 2 ? 0 : 1)).ToList ();
+			foreach (ChunkData w in wanted.TakeWhile (w => running)) {
+				Chunk old;
+				if (!chunks.TryGetValue (w.pos, out old) || old.lod != w.lod) {
+					MeshData m = Build (chunks[w.pos] = new Chunk (w.pos, w.lod));
+					if (m.verts.Length > 0) {
+						built.Enqueue (m);
+					}
+					if (old != null) {
+						built.Enqueue (new MeshData { chunk = old });
+					}
+				}
+			}
+			foreach (Vector3 p in chunks.Keys.Except (wanted.Select (w => w.pos)).ToList ()) {
+				built.Enqueue (new MeshData { chunk = chunks[p] });
+				chunks.Remove (p);
+			}
+			Thread.Sleep (10);
+		}
+	}
+
+	// Solid where positive: a tube of radius 8 around a helix of radius 20, leaning 45 degrees so it
+	// leaves the origin along +z. Straight on, the wall is 26 units off; no ray inside runs past 61.
+	static float Density (Vector3 p) {
+		float y = (p.y + p.z) * 0.7071f, z = (p.z - p.y) * 0.7071f;
+		float dx = p.x - 20 * (Cos (z / 20) - 1), dy = y - 20 * Sin (z / 20);
+		return Sqrt (dx * dx + dy * dy) - 8;
+	}
+
+	static MeshData Build (Chunk chunk) {
+		// Coarse chunks reach one cube into their neighbours, so no gap opens between lods.
+		int step = 2 << chunk.lod, n = size / step + 2 * chunk.lod;
+		var verts = new List<Vector3> ();
+		for (int i = 0; i < n * n * n; i++) {
+			// Corner k of the cube lies at its bits: 1 in x, 2 in y, 4 in z.
+			System.Func<int, Vector3> at = k => new Vector3 (i % n + (k & 1) - chunk.lod, i / n % n + (k >> 1 & 1) - chunk.lod, i / n / n + (k >> 2 & 1) - chunk.lod) * step;
+			float[] dens = Enumerable.Range (0, 8).Select (k => Density (chunk.pos + at (k))).ToArray ();
+			System.Func<int, int, Vector3> edge = (a, b) => at (a) + (at (b) - at (a)) * (dens[a] / (dens[a] - dens[b]));
+			// Six tetrahedra around the diagonal from corner 0 to 7.
+			for (int t = 0; t < 9; t++) {
+				int[] tet = { 0, 1 << t / 3, 1 << t / 3 | 1 << t % 3, 7 };
+				int[] solid = tet.Where (k => dens[k] > 0).ToArray (), open = tet.Except (solid).ToArray ();
+				if (t / 3 == t % 3 || solid.Length % 4 == 0) {
+					continue;
+				}
+				// One crossing point on each edge from a solid corner to an open one: a triangle, or a quad.
+				Vector3[] e = (from s in solid from o in open select edge (s, o)).ToArray ();
+				verts.AddRange (e.Length == 3 ? e : new[] { e[0], e[1], e[3], e[0], e[3], e[2] });
+			}
+		}
+		return new MeshData (verts.ToArray (), Enumerable.Range (0, verts.Count).ToArray (), chunk.pos, chunk, verts.Select (v => new Vector2 (v.x, v.z)).ToArray (),
+			verts.Select (v => new Vector2 (v.y, chunk.lod)).ToArray (), chunk.lod, verts.Select (v => new Color (0.5f, 0.45f, 0.4f)).ToArray ());
+	}
+}

@@ -1,0 +1,316 @@
+// Stand-in for the Unity engine, written from the scripts' calls. Host side: Application.levels,
+// .Frame, .quit; Input.axes, .down; Button.onClick.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using NV = System.Numerics.Vector3;
+using NQ = System.Numerics.Quaternion;
+
+namespace UnityEngine;
+
+public record struct Vector2 (float x, float y);
+public record struct Color (float r, float g, float b, float a = 1);
+
+public record struct Vector3 (float x, float y, float z) {
+	internal NV N => new(x, y, z);
+	static Vector3 V (NV v) => new(v.X, v.Y, v.Z);
+	public static Vector3 zero => default;
+	public static Vector3 forward => new(0, 0, 1);
+	public static Vector3 up => new(0, 1, 0);
+	public float magnitude => N.Length();
+	public Vector3 normalized => magnitude < 1e-5f ? zero : this * (1 / magnitude);
+	public static Vector3 operator + (Vector3 a, Vector3 b) => V(a.N + b.N);
+	public static Vector3 operator - (Vector3 a, Vector3 b) => V(a.N - b.N);
+	public static Vector3 operator - (Vector3 a) => V(-a.N);
+	public static Vector3 operator * (Vector3 a, float f) => V(a.N * f);
+	public static Vector3 operator * (Quaternion q, Vector3 v) => V(NV.Transform(v.N, q.q));
+	public static Vector3 Lerp (Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
+	public static Vector3 Slerp (Vector3 a, Vector3 b, float t) => a.magnitude == 0 ? b * t : Quaternion.Slerp(Quaternion.identity, Quaternion.FromToRotation(a, b), t) * a * Mathf.Lerp(1, b.magnitude / a.magnitude, t);
+
+	public static Vector3 RotateTowards (Vector3 a, Vector3 b, float radians, float length) {
+		var r = Quaternion.FromToRotation(a, b);
+		return Quaternion.Slerp(Quaternion.identity, r, radians / Quaternion.Angle(Quaternion.identity, r) / Mathf.Deg2Rad) * a.normalized * (a.magnitude + Math.Clamp(b.magnitude - a.magnitude, -length, length));
+	}
+
+	public override string ToString () => $"({x:0.0}, {y:0.0}, {z:0.0})";
+}
+
+public record struct Quaternion (NQ q) {
+	public static Quaternion identity => new(NQ.Identity);
+	public static Quaternion operator * (Quaternion a, Quaternion b) => new(a.q * b.q);
+	public static Quaternion Inverse (Quaternion a) => new(NQ.Inverse(a.q));
+	public static Quaternion Euler (Vector3 e) => new(NQ.CreateFromYawPitchRoll(e.y * Mathf.Deg2Rad, e.x * Mathf.Deg2Rad, e.z * Mathf.Deg2Rad));
+	public static Quaternion Slerp (Quaternion a, Quaternion b, float t) => new(NQ.Slerp(a.q, b.q, Mathf.Clamp01(t)));
+	public static float Angle (Quaternion a, Quaternion b) => MathF.Acos(MathF.Min(MathF.Abs(NQ.Dot(a.q, b.q)), 1)) * 2 / Mathf.Deg2Rad;
+	public static Quaternion FromToRotation (Vector3 a, Vector3 b) => new(NQ.Normalize(new(NV.Cross(a.normalized.N, b.normalized.N), 1 + NV.Dot(a.normalized.N, b.normalized.N))));
+
+	public static Quaternion LookRotation (Vector3 forward, Vector3 up) {
+		NV z = forward.normalized.N, x = NV.Normalize(NV.Cross(up.N, z)), y = NV.Cross(z, x);
+		return new(NQ.CreateFromRotationMatrix(new(x.X, x.Y, x.Z, 0, y.X, y.Y, y.Z, 0, z.X, z.Y, z.Z, 0, 0, 0, 0, 1)));
+	}
+}
+
+public static class Mathf {
+	public const float PI = MathF.PI, Deg2Rad = PI / 180;
+	public static float Log10 (float f) => MathF.Log10(f);
+	public static float Min (float a, float b) => MathF.Min(a, b);
+	public static float Max (float a, float b) => MathF.Max(a, b);
+	public static float Round (float f) => MathF.Round(f);
+	public static float Clamp01 (float t) => Math.Clamp(t, 0, 1);
+	public static float Lerp (float a, float b, float t) => a + (b - a) * Clamp01(t);
+}
+
+public static class Random {
+	static System.Random random = new();
+	public static float Range (float min, float max) => min + (max - min) * random.NextSingle();
+	public static Vector3 insideUnitSphere => new Vector3(Range(-1, 1), Range(-1, 1), Range(-1, 1)).normalized * Range(0, 1);
+}
+
+public class Object {
+	public static void Destroy (Object o) {
+		if (o is Component c) {
+			c.gameObject.components.Remove(c);
+		} else {
+			((GameObject)o).transform.parent = null;
+			GameObject.scene.RemoveAll(g => ((GameObject)o).transform.Tree().Contains(g.transform));
+		}
+	}
+
+	// Prefabs are inactive objects; a clone of one is active.
+	public static Object Instantiate (Object original, Vector3 position, Quaternion rotation) {
+		var o = (GameObject)original;
+		var g = new GameObject(o.name) { layer = o.layer };
+		(g.transform.position, g.transform.rotation, g.transform.localScale) = (position, rotation, o.transform.localScale);
+		foreach (var c in o.components.Where(c => c is not Transform)) {
+			var k = (Component)c.MemberwiseClone();
+			k.gameObject = g;
+			g.components.Add(k);
+		}
+		foreach (var c in o.transform.children) {
+			((GameObject)Instantiate(c.gameObject, position + rotation * c.localPosition, rotation * c.localRotation)).transform.parent = g.transform;
+		}
+		return g;
+	}
+
+	public static T[] FindObjectsOfType<T> () => GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
+}
+
+public class GameObject : Object {
+	internal static List<GameObject> scene = new();
+	internal List<Component> components = new();
+	public Transform transform;
+	public int layer;
+	public string name;
+	public bool activeSelf { get; private set; } = true;
+	public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
+
+	public GameObject (string name) {
+		this.name = name;
+		transform = AddComponent<Transform>();
+		scene.Add(this);
+	}
+
+	public void SetActive (bool value) => activeSelf = value;
+	public T GetComponent<T> () => (T)(object)components.Find(c => c is T);
+
+	public T AddComponent<T> () where T : Component, new() {
+		var c = new T { gameObject = this };
+		components.Add(c);
+		return c;
+	}
+}
+
+public class Component : Object {
+	public GameObject gameObject { get; internal set; }
+	public string name => gameObject.name;
+	public Transform transform => gameObject.transform;
+	public T GetComponent<T> () => gameObject.GetComponent<T>();
+	public T[] GetComponentsInChildren<T> () => transform.Tree().SelectMany(t => t.gameObject.components.OfType<T>()).ToArray();
+}
+
+public class Behaviour : Component { public bool enabled = true; }
+
+public class MonoBehaviour : Behaviour {
+	internal bool started;
+	internal Vector3 last;
+	public void Invoke (string method, float seconds) => Application.invokes.Add((this, method, Time.timeSinceLevelLoad + seconds));
+
+	internal void Call (string method, params object[] args) {
+		if (enabled && gameObject.components.Contains(this) && GameObject.scene.Contains(gameObject)) {
+			GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, args);
+		}
+	}
+}
+
+// Scale is kept, and nothing uses it.
+public class Transform : Component {
+	public Vector3 localPosition, localScale = new(1, 1, 1);
+	public Quaternion localRotation = Quaternion.identity;
+	internal List<Transform> children = new();
+	Transform p;
+	Quaternion turn => p?.rotation ?? Quaternion.identity;
+
+	public Transform parent { get => p; set => SetParent(value); }
+	public Vector3 position { get => (p?.position ?? default) + turn * localPosition; set => localPosition = Quaternion.Inverse(turn) * (value - (p?.position ?? default)); }
+	public Quaternion rotation { get => turn * localRotation; set => localRotation = Quaternion.Inverse(turn) * value; }
+
+	public void SetParent (Transform parent) {
+		var (pos, rot) = (position, rotation);
+		p?.children.Remove(this);
+		p = parent;
+		p?.children.Add(this);
+		(position, rotation) = (pos, rot);
+	}
+
+	internal IEnumerable<Transform> Tree () => children.ToList().SelectMany(c => c.Tree()).Prepend(this);
+	public Transform Find (string name) => children.Find(c => c.name == name);
+	public void Translate (float x, float y, float z) => position += rotation * new Vector3(x, y, z);
+	public void Rotate (Vector3 euler) => localRotation *= Quaternion.Euler(euler);
+	public void Rotate (float x, float y, float z) => Rotate(new Vector3(x, y, z));
+	public Vector3 TransformDirection (Vector3 v) => rotation * v;
+	public void LookAt (Transform target, Vector3 up) => rotation = Quaternion.LookRotation(target.position - position, up);
+}
+
+public static class Application {
+	public static Action[] levels;
+	public static int loadedLevel = -1, next = -1;
+	public static bool quit;
+	internal static List<(MonoBehaviour b, string method, float time)> invokes = new();
+
+	public static void LoadLevel (int level) => next = level;
+	public static void Quit () => quit = true;
+
+	public static void Frame () {
+		Time.timeSinceLevelLoad += Time.deltaTime;
+		var all = Object.FindObjectsOfType<MonoBehaviour>();
+		foreach (var b in all.Where(b => !b.started)) {
+			(b.started, b.last) = (true, b.transform.position);
+			b.Call("Start");
+		}
+		Array.ForEach(all, b => b.Call("Update"));
+		Array.ForEach(all, b => b.Call("LateUpdate"));
+		foreach (var b in all) {
+			// The nearest collider that the object crossed since the last frame.
+			var (from, d) = (b.last, b.transform.position - b.last);
+			b.last = b.transform.position;
+			if (Physics.Raycast(from, d, out var hit, d.magnitude)) {
+				b.Call("OnTriggerStay", hit.collider);
+			}
+		}
+		foreach (var i in invokes.Where(i => i.time <= Time.timeSinceLevelLoad).ToList()) {
+			invokes.Remove(i);
+			i.b.Call(i.method);
+		}
+		Input.down.Clear();
+		if (next >= 0) {
+			GameObject.scene.Clear();
+			invokes.Clear();
+			(Time.timeSinceLevelLoad, loadedLevel, next) = (0, next, -1);
+			levels[loadedLevel]();
+		}
+	}
+}
+
+public static class Time { public static float deltaTime = 1 / 60f, timeSinceLevelLoad; }
+public static class Cursor { public static bool visible = true; }
+public static class RenderSettings { public static Color fogColor; }
+public enum KeyCode { P, Return, KeypadEnter, Escape }
+
+public static class Input {
+	public static Dictionary<string, float> axes = new();
+	public static HashSet<KeyCode> down = new();
+	public static float GetAxis (string axis) => axes.GetValueOrDefault(axis);
+	public static bool GetButton (string axis) => GetAxis(axis) != 0;
+	public static bool GetKeyDown (KeyCode key) => down.Contains(key);
+}
+
+// Kept for the run.
+public static class PlayerPrefs {
+	static Dictionary<string, object> prefs = new();
+	public static int GetInt (string key) => (int)prefs.GetValueOrDefault(key, 0);
+	public static float GetFloat (string key) => (float)prefs.GetValueOrDefault(key, 0f);
+	public static string GetString (string key) => (string)prefs.GetValueOrDefault(key, "");
+	public static void SetInt (string key, int value) => prefs[key] = value;
+	public static void SetFloat (string key, float value) => prefs[key] = value;
+	public static void SetString (string key, string value) => prefs[key] = value;
+	public static bool HasKey (string key) => prefs.ContainsKey(key);
+	public static void DeleteAll () => prefs.Clear();
+}
+
+public class Camera : Behaviour { public Color backgroundColor; public float fieldOfView = 60; }
+public class AudioClip : Object { }
+public class Material : Object { }
+
+public class Animator : Behaviour {
+	Dictionary<string, float> floats = new();
+	public void SetFloat (string name, float value) => floats[name] = value;
+	public float GetFloat (string name) => floats.GetValueOrDefault(name);
+}
+
+public class AudioSource : Behaviour {
+	public float volume = 1, pitch = 1;
+	public AudioClip clip;
+	public bool isPlaying;
+	public void Play () => isPlaying = true;
+	public void Pause () => isPlaying = false;
+}
+
+// A force sets the velocities at once, whatever the radius; nothing moves the body.
+public class Rigidbody : Component {
+	public bool useGravity = true;
+	public Vector3 velocity, angularVelocity;
+	public void AddExplosionForce (float force, Vector3 at, float radius) => velocity += (transform.position - at).normalized * force;
+	public void AddTorque (Vector3 torque) => angularVelocity += torque;
+}
+
+public class Mesh : Object {
+	public Vector3[] vertices;
+	public int[] triangles;
+	public Vector2[] uv, uv2;
+	public Color[] colors;
+	internal NV[] box;
+}
+
+public class MeshFilter : Component { public Mesh sharedMesh; }
+public class MeshRenderer : Component { public Material material; }
+public class Collider : Component { }
+public class MeshCollider : Collider { public Mesh sharedMesh; }
+public struct RaycastHit { public float distance; public Collider collider; }
+
+public record struct LayerMask (int value) {
+	public static implicit operator LayerMask (int value) => new(value);
+	public static implicit operator int (LayerMask mask) => mask.value;
+}
+
+public static class Physics {
+	// Both faces of the triangles of active mesh colliders count; colliders are taken unturned.
+	public static bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hit, float max, int layerMask = -1) {
+		hit = default;
+		var boxes = new List<(float enter, MeshCollider c, NV o)>();
+		// The nudge keeps a ray along a box's face from slipping past it.
+		var d = direction.normalized.N + new NV(1e-7f);
+		foreach (var g in GameObject.scene.Where(g => (layerMask >> g.layer & 1) != 0 && g.activeInHierarchy)) {
+			if (g.GetComponent<MeshCollider>() is { sharedMesh: Mesh m } c) {
+				m.box ??= new[] { m.vertices.Select(v => v.N).Aggregate(NV.Min), m.vertices.Select(v => v.N).Aggregate(NV.Max) };
+				NV o = (origin - g.transform.position).N, a = (m.box[0] - o) / d, b = (m.box[1] - o) / d, near = NV.Min(a, b), far = NV.Max(a, b);
+				float enter = MathF.Max(MathF.Max(MathF.Max(near.X, near.Y), near.Z), 0);
+				if (enter < MathF.Min(MathF.Min(MathF.Min(far.X, far.Y), far.Z), max)) {
+					boxes.Add((enter, c, o));
+				}
+			}
+		}
+		foreach (var (enter, c, o) in boxes.OrderBy(b => b.enter).TakeWhile(b => b.enter < max)) {
+			var (v, tri) = (c.sharedMesh.vertices, c.sharedMesh.triangles);
+			for (int i = 0; i < tri.Length; i += 3) {
+				NV e1 = v[tri[i + 1]].N - v[tri[i]].N, e2 = v[tri[i + 2]].N - v[tri[i]].N, p = NV.Cross(d, e2), s = o - v[tri[i]].N, q = NV.Cross(s, e1);
+				float det = NV.Dot(e1, p), u = NV.Dot(s, p) / det, w = NV.Dot(d, q) / det, k = NV.Dot(e2, q) / det;
+				// A little slack on the edges keeps a ray from slipping between two triangles.
+				if (u > -1e-4f && w > -1e-4f && u + w < 1.0001f && k > 0 && k < max) {
+					(max, hit) = (k, new RaycastHit { distance = k, collider = c });
+				}
+			}
+		}
+		return hit.collider != null;
+	}
+}
