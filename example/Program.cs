@@ -1,14 +1,13 @@
-// The start, doing the Unity host's part with blank placeholder art (see README.md).
-using System;
+// The start: the Unity host's part, with blank placeholder art.
 using System.Linq;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
 public static class Levels {
-	public static bool autopilot;
+	public static bool autopilot, paced;
 
-	public static void Register () => Application.levels = new Action[] { Menu, Flight, Score };
+	public static void Register () => Application.levels = new System.Action[] { Menu, Flight, Score };
 
 	// Prefabs are inactive objects.
 	static T Add<T> (string name, Component parent = null, bool active = true) where T : Component, new() {
@@ -31,7 +30,7 @@ public static class Levels {
 		Add<MeshFilter> ("Wings", dino.DinoAnim);
 		var broken = Add<MeshFilter> ("BrokenCrystal", null, false);
 		for (int i = 0; i < 4; i++) {
-			Add<Rigidbody> ("Shard", broken).transform.localPosition = UnityEngine.Random.insideUnitSphere;
+			Add<Rigidbody> ("Shard", broken).transform.localPosition = Random.insideUnitSphere;
 		}
 		dino.brokenCrystal = broken.gameObject;
 		var follow = Add<CamFollow> ("Camera");
@@ -54,44 +53,37 @@ public static class Levels {
 		Add<LoadLevel> ("Level");
 	}
 
-	public static T One<T> () => UnityEngine.Object.FindObjectsOfType<T> ().FirstOrDefault ();
-	public static int Count (string name) => UnityEngine.Object.FindObjectsOfType<MeshCollider> ().Count (c => c.name == name);
-	public static void Click (string name) => UnityEngine.Object.FindObjectsOfType<Button> ().FirstOrDefault (b => b.name == name && b.interactable)?.onClick ();
+	public static T One<T> () => Object.FindObjectsOfType<T> ().FirstOrDefault ();
+	public static int Count (string name) => Object.FindObjectsOfType<MeshCollider> ().Count (c => c.name == name);
 
-	public static void Frames (float seconds, bool paced = false) {
-		for (int i = 0; i < Math.Round (seconds * 60) && !Application.quit; i++) {
-			long due = Environment.TickCount64 + 16;
+	// One command, then what the screen shows.
+	public static string Run (string line) {
+		string command = line.Split (' ')[0], rest = line.Substring (command.Length).Trim ();
+		if (command == "hold") {
+			Input.axes[rest[..rest.LastIndexOf (' ')]] = float.Parse (rest[rest.LastIndexOf (' ')..]);
+		} else if (command == "press") {
+			Input.down.Add (System.Enum.Parse<KeyCode> (rest));
+		} else if (command == "type") {
+			One<Highscore> ()?.nameField.text = rest;
+		} else if (command == "click") {
+			Object.FindObjectsOfType<Button> ().FirstOrDefault (b => b.name == rest && b.interactable)?.onClick ();
+		}
+		for (int i = 0; i < (command == "wait" ? float.Parse (rest) * 60 : 1) && !Application.quit; i++) {
+			long due = System.Environment.TickCount64 + 16;
 			Application.Frame ();
-			Thread.Sleep (paced ? (int)Math.Max (0, due - Environment.TickCount64) : 0);
+			Thread.Sleep (paced ? (int)System.Math.Max (0, due - System.Environment.TickCount64) : 0);
 		}
-	}
-
-	static string Screen () {
 		var (dino, score, hint) = (One<Dinomove> (), One<Highscore> (), One<ControlDisplay> ());
-		if (dino != null) {
-			return $"time {Time.timeSinceLevelLoad:0.0}  speed {dino.speed:0.0}  maxSpeed {Dinomove.maxSpeed:0.0}  position {dino.transform.position}  fov {One<Camera> ().fieldOfView:0}  chunks {Count ("Chunk")}  crystals {Count ("Crystal")}  hint {hint?.disp.color.a.ToString ("0.00") ?? "gone"}  music {dino.music.isPlaying}";
-		}
-		return score == null ? "menu: Play  Quit" : $"{score.scoreDisp.text}\n{score.highScoreDisp.text}\nname: {score.nameField.text}  taken {score.nameTaken.activeSelf}  Submit {score.submitButton.interactable}";
+		return $"level {Application.loadedLevel}  " + (dino != null ? $"time {Time.timeSinceLevelLoad:0.0}  speed {dino.speed:0.0}  maxSpeed {Dinomove.maxSpeed:0.0}  position {dino.transform.position}  fov {One<Camera> ().fieldOfView:0}  chunks {Count ("Chunk")}  crystals {Count ("Crystal")}  hint {hint?.disp.color.a.ToString ("0.00") ?? "gone"}  music {dino.music.isPlaying}"
+			: score == null ? "menu: Play  Quit" : $"{score.scoreDisp.text}\n{score.highScoreDisp.text}\nname: {score.nameField.text}  taken {score.nameTaken.activeSelf}  Submit {score.submitButton.interactable}");
 	}
 
 	static void Main (string[] args) {
-		autopilot = args.Contains ("--autopilot");
+		(autopilot, paced) = (args.Contains ("--autopilot"), true);
 		Register ();
 		Application.LoadLevel (0);
-		for (string line = ""; !Application.quit && line != null; line = Console.ReadLine ()) {
-			string[] words = (line.Trim () + " ").Split (' ', 2);
-			string rest = words[1].Trim ();
-			if (words[0] == "hold") {
-				Input.axes[rest.Substring (0, rest.LastIndexOf (' '))] = float.Parse (rest.Substring (rest.LastIndexOf (' ')));
-			} else if (words[0] == "press") {
-				Input.down.Add (Enum.Parse<KeyCode> (rest));
-			} else if (words[0] == "type") {
-				One<Highscore> ()?.nameField.text = rest;
-			} else if (words[0] == "click") {
-				Click (rest);
-			}
-			Frames (words[0] == "wait" ? float.Parse (rest) : 1 / 60f, true);
-			Console.WriteLine ("level " + Application.loadedLevel + "  " + Screen ());
+		for (string line = ""; !Application.quit && line != null; line = System.Console.ReadLine ()) {
+			System.Console.WriteLine (Run (line));
 		}
 	}
 }

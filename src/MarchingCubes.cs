@@ -6,8 +6,8 @@ using System.Threading;
 using static System.MathF;
 
 /// <summary>
-/// A worker thread builds the cave in chunks of 16 units around the player by marching cubes, each
-/// split into six tetrahedra: a step of 2 (lod 0) within two chunks, else 4 (lod 1).
+/// A worker thread builds the cave around the player in chunks of 16 units, by marching tetrahedra:
+/// a step of 2 (lod 0) within two chunks, else 4 (lod 1).
 /// </summary>
 public class MarchingCubes : MonoBehaviour {
 
@@ -20,7 +20,7 @@ public class MarchingCubes : MonoBehaviour {
 
 	const int size = 16, view = 5;
 	Vector3 center;
-	// Built chunks, and dropped ones as entries without verts, in order.
+	// Built chunks, and dropped ones without verts.
 	ConcurrentQueue<MeshData> built = new ConcurrentQueue<MeshData> ();
 
 	void Start () {
@@ -46,14 +46,13 @@ public class MarchingCubes : MonoBehaviour {
 			obj.AddComponent<MeshRenderer> ().material = material;
 			obj.AddComponent<MeshCollider> ().sharedMesh = mesh;
 			for (int i = 0; i < 2; i++) {
-				GameObject c = Instantiate (crystal, m.pos + m.verts[(int)Random.Range (0, m.verts.Length - 1)], Quaternion.identity) as GameObject;
-				c.transform.parent = obj.transform;
+				(Instantiate (crystal, m.pos + m.verts[(int)Random.Range (0, m.verts.Length - 1)], Quaternion.identity) as GameObject).transform.parent = obj.transform;
 			}
 		}
 	}
 
 	void Work () {
-		var chunks = new Dictionary<Vector3, Chunk> ();
+		var chunks = new Dictionary<ChunkData, Chunk> ();
 		while (running) {
 			Vector3 c = center * (1f / size);
 			var wanted = (from i in Enumerable.Range (0, 1331)
@@ -62,28 +61,23 @@ public class MarchingCubes : MonoBehaviour {
 				where d <= view
 				orderby d
 				select new ChunkData (p * size, d < 2 ? 0 : 1)).ToList ();
-			foreach (ChunkData w in wanted.TakeWhile (w => running)) {
-				Chunk old;
-				if (!chunks.TryGetValue (w.pos, out old) || old.lod != w.lod) {
-					MeshData m = Build (chunks[w.pos] = new Chunk (w.pos, w.lod));
-					if (m.verts.Length > 0) {
-						built.Enqueue (m);
-					}
-					if (old != null) {
-						built.Enqueue (new MeshData { chunk = old });
-					}
+			foreach (ChunkData w in wanted.Where (w => !chunks.ContainsKey (w)).TakeWhile (w => running)) {
+				MeshData m = Build (chunks[w] = new Chunk (w.pos, w.lod));
+				if (m.verts.Length > 0) {
+					built.Enqueue (m);
 				}
 			}
-			foreach (Vector3 p in chunks.Keys.Except (wanted.Select (w => w.pos)).ToList ()) {
-				built.Enqueue (new MeshData { chunk = chunks[p] });
-				chunks.Remove (p);
+			// Chunks out of view or of another lod go after their replacements.
+			foreach (ChunkData w in chunks.Keys.Except (wanted).ToList ()) {
+				built.Enqueue (new MeshData { chunk = chunks[w] });
+				chunks.Remove (w);
 			}
 			Thread.Sleep (10);
 		}
 	}
 
-	// Solid where positive: a tube of radius 8 around a helix of radius 20, leaning 45 degrees so it
-	// leaves the origin along +z. Straight on, the wall is 26 units off; no ray inside runs past 61.
+	// Solid where positive: a tube of radius 8 around a helix of radius 20 that leans 45 degrees to
+	// leave the origin along +z. The wall is 26 units ahead; no ray inside runs past 61.
 	static float Density (Vector3 p) {
 		float y = (p.y + p.z) * 0.7071f, z = (p.z - p.y) * 0.7071f;
 		float dx = p.x - 20 * (Cos (z / 20) - 1), dy = y - 20 * Sin (z / 20);
@@ -106,12 +100,13 @@ public class MarchingCubes : MonoBehaviour {
 				if (t / 3 == t % 3 || solid.Length % 4 == 0) {
 					continue;
 				}
-				// One crossing point on each edge from a solid corner to an open one: a triangle, or a quad.
+				// A point on each edge from solid to open: a triangle, or a quad.
 				Vector3[] e = (from s in solid from o in open select edge (s, o)).ToArray ();
 				verts.AddRange (e.Length == 3 ? e : new[] { e[0], e[1], e[3], e[0], e[3], e[2] });
 			}
 		}
-		return new MeshData (verts.ToArray (), Enumerable.Range (0, verts.Count).ToArray (), chunk.pos, chunk, verts.Select (v => new Vector2 (v.x, v.z)).ToArray (),
-			verts.Select (v => new Vector2 (v.y, chunk.lod)).ToArray (), chunk.lod, verts.Select (v => new Color (0.5f, 0.45f, 0.4f)).ToArray ());
+		// Blank art: uv2 carries the lod.
+		return new MeshData (verts.ToArray (), Enumerable.Range (0, verts.Count).ToArray (), chunk.pos, chunk, new Vector2[verts.Count],
+			Enumerable.Repeat (new Vector2 (chunk.lod, 0), verts.Count).ToArray (), chunk.lod, new Color[verts.Count]);
 	}
 }

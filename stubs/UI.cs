@@ -1,18 +1,8 @@
 // Stand-in for the Unity engine's UI and image effects, written from the scripts' calls.
 namespace UnityEngine.UI {
-	public class Image : Behaviour {
-		public Color color = new Color(1, 1, 1);
-	}
-
-	public class Text : Behaviour {
-		public string text = "";
-		public Color color = new Color(1, 1, 1);
-	}
-
-	public class Button : Behaviour {
-		public bool interactable = true;
-		public System.Action onClick;
-	}
+	public class Image : Behaviour { public Color color = new(1, 1, 1); }
+	public class Text : Behaviour { public string text = ""; public Color color = new(1, 1, 1); }
+	public class Button : Behaviour { public bool interactable = true; public System.Action onClick; }
 }
 
 namespace UnityStandardAssets.ImageEffects {

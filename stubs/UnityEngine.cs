@@ -45,10 +45,7 @@ public record struct Quaternion (NQ q) {
 	public static float Angle (Quaternion a, Quaternion b) => MathF.Acos(MathF.Min(MathF.Abs(NQ.Dot(a.q, b.q)), 1)) * 2 / Mathf.Deg2Rad;
 	public static Quaternion FromToRotation (Vector3 a, Vector3 b) => new(NQ.Normalize(new(NV.Cross(a.normalized.N, b.normalized.N), 1 + NV.Dot(a.normalized.N, b.normalized.N))));
 
-	public static Quaternion LookRotation (Vector3 forward, Vector3 up) {
-		NV z = forward.normalized.N, x = NV.Normalize(NV.Cross(up.N, z)), y = NV.Cross(z, x);
-		return new(NQ.CreateFromRotationMatrix(new(x.X, x.Y, x.Z, 0, y.X, y.Y, y.Z, 0, z.X, z.Y, z.Z, 0, 0, 0, 0, 1)));
-	}
+	public static Quaternion LookRotation (Vector3 forward, Vector3 up) => new(NQ.CreateFromRotationMatrix(System.Numerics.Matrix4x4.CreateWorld(NV.Zero, -forward.N, up.N)));
 }
 
 public static class Mathf {
@@ -62,8 +59,7 @@ public static class Mathf {
 }
 
 public static class Random {
-	static System.Random random = new();
-	public static float Range (float min, float max) => min + (max - min) * random.NextSingle();
+	public static float Range (float min, float max) => min + (max - min) * System.Random.Shared.NextSingle();
 	public static Vector3 insideUnitSphere => new Vector3(Range(-1, 1), Range(-1, 1), Range(-1, 1)).normalized * Range(0, 1);
 }
 
@@ -72,7 +68,6 @@ public class Object {
 		if (o is Component c) {
 			c.gameObject.components.Remove(c);
 		} else {
-			((GameObject)o).transform.parent = null;
 			GameObject.scene.RemoveAll(g => ((GameObject)o).transform.Tree().Contains(g.transform));
 		}
 	}
@@ -81,7 +76,7 @@ public class Object {
 	public static Object Instantiate (Object original, Vector3 position, Quaternion rotation) {
 		var o = (GameObject)original;
 		var g = new GameObject(o.name) { layer = o.layer };
-		(g.transform.position, g.transform.rotation, g.transform.localScale) = (position, rotation, o.transform.localScale);
+		(g.transform.position, g.transform.rotation) = (position, rotation);
 		foreach (var c in o.components.Where(c => c is not Transform)) {
 			var k = (Component)c.MemberwiseClone();
 			k.gameObject = g;
@@ -102,7 +97,7 @@ public class GameObject : Object {
 	public Transform transform;
 	public int layer;
 	public string name;
-	public bool activeSelf { get; private set; } = true;
+	public bool activeSelf = true;
 	public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
 
 	public GameObject (string name) {
@@ -122,7 +117,7 @@ public class GameObject : Object {
 }
 
 public class Component : Object {
-	public GameObject gameObject { get; internal set; }
+	public GameObject gameObject;
 	public string name => gameObject.name;
 	public Transform transform => gameObject.transform;
 	public T GetComponent<T> () => gameObject.GetComponent<T>();
@@ -143,7 +138,6 @@ public class MonoBehaviour : Behaviour {
 	}
 }
 
-// Scale is kept, and nothing uses it.
 public class Transform : Component {
 	public Vector3 localPosition, localScale = new(1, 1, 1);
 	public Quaternion localRotation = Quaternion.identity;
@@ -231,7 +225,6 @@ public static class PlayerPrefs {
 	public static int GetInt (string key) => (int)prefs.GetValueOrDefault(key, 0);
 	public static float GetFloat (string key) => (float)prefs.GetValueOrDefault(key, 0f);
 	public static string GetString (string key) => (string)prefs.GetValueOrDefault(key, "");
-	public static void SetInt (string key, int value) => prefs[key] = value;
 	public static void SetFloat (string key, float value) => prefs[key] = value;
 	public static void SetString (string key, string value) => prefs[key] = value;
 	public static bool HasKey (string key) => prefs.ContainsKey(key);
@@ -242,23 +235,20 @@ public class Camera : Behaviour { public Color backgroundColor; public float fie
 public class AudioClip : Object { }
 public class Material : Object { }
 
-public class Animator : Behaviour {
-	Dictionary<string, float> floats = new();
-	public void SetFloat (string name, float value) => floats[name] = value;
-	public float GetFloat (string name) => floats.GetValueOrDefault(name);
-}
+// Animation only changes the look, and nothing is drawn.
+public class Animator : Behaviour { public void SetFloat (string name, float value) { } }
 
 public class AudioSource : Behaviour {
-	public float volume = 1, pitch = 1;
+	public float volume, pitch;
 	public AudioClip clip;
 	public bool isPlaying;
 	public void Play () => isPlaying = true;
 	public void Pause () => isPlaying = false;
 }
 
-// A force sets the velocities at once, whatever the radius; nothing moves the body.
+// A force sets the velocity, whatever the radius; nothing moves the body.
 public class Rigidbody : Component {
-	public bool useGravity = true;
+	public bool useGravity;
 	public Vector3 velocity, angularVelocity;
 	public void AddExplosionForce (float force, Vector3 at, float radius) => velocity += (transform.position - at).normalized * force;
 	public void AddTorque (Vector3 torque) => angularVelocity += torque;
@@ -269,7 +259,7 @@ public class Mesh : Object {
 	public int[] triangles;
 	public Vector2[] uv, uv2;
 	public Color[] colors;
-	internal NV[] box;
+	internal NV[] corners, box;
 }
 
 public class MeshFilter : Component { public Mesh sharedMesh; }
@@ -284,30 +274,25 @@ public record struct LayerMask (int value) {
 }
 
 public static class Physics {
-	// Both faces of the triangles of active mesh colliders count; colliders are taken unturned.
+	// Both faces of a triangle count; colliders are taken unturned.
 	public static bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hit, float max, int layerMask = -1) {
 		hit = default;
-		var boxes = new List<(float enter, MeshCollider c, NV o)>();
-		// The nudge keeps a ray along a box's face from slipping past it.
+		// The nudges keep a ray along a box's face or a triangle's edge from slipping past.
 		var d = direction.normalized.N + new NV(1e-7f);
 		foreach (var g in GameObject.scene.Where(g => (layerMask >> g.layer & 1) != 0 && g.activeInHierarchy)) {
 			if (g.GetComponent<MeshCollider>() is { sharedMesh: Mesh m } c) {
-				m.box ??= new[] { m.vertices.Select(v => v.N).Aggregate(NV.Min), m.vertices.Select(v => v.N).Aggregate(NV.Max) };
+				var t = m.corners ??= m.triangles.Select(i => m.vertices[i].N).ToArray();
+				m.box ??= new[] { t.Aggregate(NV.Min), t.Aggregate(NV.Max) };
 				NV o = (origin - g.transform.position).N, a = (m.box[0] - o) / d, b = (m.box[1] - o) / d, near = NV.Min(a, b), far = NV.Max(a, b);
-				float enter = MathF.Max(MathF.Max(MathF.Max(near.X, near.Y), near.Z), 0);
-				if (enter < MathF.Min(MathF.Min(MathF.Min(far.X, far.Y), far.Z), max)) {
-					boxes.Add((enter, c, o));
+				if (MathF.Max(MathF.Max(MathF.Max(near.X, near.Y), near.Z), 0) > MathF.Min(MathF.Min(MathF.Min(far.X, far.Y), far.Z), max)) {
+					continue;
 				}
-			}
-		}
-		foreach (var (enter, c, o) in boxes.OrderBy(b => b.enter).TakeWhile(b => b.enter < max)) {
-			var (v, tri) = (c.sharedMesh.vertices, c.sharedMesh.triangles);
-			for (int i = 0; i < tri.Length; i += 3) {
-				NV e1 = v[tri[i + 1]].N - v[tri[i]].N, e2 = v[tri[i + 2]].N - v[tri[i]].N, p = NV.Cross(d, e2), s = o - v[tri[i]].N, q = NV.Cross(s, e1);
-				float det = NV.Dot(e1, p), u = NV.Dot(s, p) / det, w = NV.Dot(d, q) / det, k = NV.Dot(e2, q) / det;
-				// A little slack on the edges keeps a ray from slipping between two triangles.
-				if (u > -1e-4f && w > -1e-4f && u + w < 1.0001f && k > 0 && k < max) {
-					(max, hit) = (k, new RaycastHit { distance = k, collider = c });
+				for (int i = 0; i < t.Length; i += 3) {
+					NV e1 = t[i + 1] - t[i], e2 = t[i + 2] - t[i], p = NV.Cross(d, e2), s = o - t[i], q = NV.Cross(s, e1);
+					float det = NV.Dot(e1, p), u = NV.Dot(s, p) / det, w = NV.Dot(d, q) / det, k = NV.Dot(e2, q) / det;
+					if (u > -1e-4f && w > -1e-4f && u + w < 1.0001f && k > 0 && k < max) {
+						(max, hit) = (k, new RaycastHit { distance = k, collider = c });
+					}
 				}
 			}
 		}
