@@ -1,13 +1,12 @@
-// The start: the Unity host's part, with blank placeholder art.
+// The start: the Unity host's part, with blank art.
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
 public static class Levels {
 	public static bool autopilot, paced;
 
-	public static void Register () => Application.levels = new System.Action[] { Menu, Flight, Score };
+	static Levels () => Application.levels = new System.Action[] { Menu, Flight, Score };
 
 	// Prefabs are inactive objects.
 	static T Add<T> (string name, Component parent = null, bool active = true) where T : Component, new() {
@@ -24,7 +23,7 @@ public static class Levels {
 
 	public static void Flight () {
 		var dino = Add<Dinomove> ("Dino");
-		(dino.autopilot, dino.crashClip, dino.music, dino.ambience) = (autopilot, new AudioClip (), Add<AudioSource> ("Music"), Add<AudioSource> ("Ambience"));
+		(dino.autopilot, dino.music, dino.ambience) = (autopilot, Add<AudioSource> ("Music"), Add<AudioSource> ("Ambience"));
 		dino.gameObject.AddComponent<AudioSource> ();
 		dino.DinoAnim = Add<Animator> ("PteranodonGame", dino);
 		Add<MeshFilter> ("Wings", dino.DinoAnim);
@@ -39,7 +38,7 @@ public static class Levels {
 		follow.gameObject.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration> ();
 		Add<ControlDisplay> ("Controls").disp = Add<Image> ("Hint");
 		var crystal = Add<MeshCollider> ("Crystal", null, false);
-		crystal.sharedMesh = new Mesh { vertices = new[] { new Vector3 (1, 1, 1), new Vector3 (1, -1, -1), new Vector3 (-1, 1, -1), new Vector3 (-1, -1, 1) }, triangles = new[] { 0, 1, 2, 0, 3, 1, 0, 2, 3, 1, 3, 2 } };
+		crystal.sharedMesh = new Mesh { vertices = new[] { new Vector3 (-1, -1, 0), new Vector3 (1, -1, 0), Vector3.up }, triangles = new[] { 0, 1, 2 } };
 		var terrain = Add<MarchingCubes> ("Terrain");
 		(terrain.player, terrain.material, terrain.crystal) = (dino.transform, new Material (), crystal.gameObject);
 		Add<LoadLevel> ("Level");
@@ -47,16 +46,14 @@ public static class Levels {
 
 	public static void Score () {
 		var score = Add<Highscore> ("Highscore");
-		(score.scoreDisp, score.highScoreDisp, score.nameField, score.submitText) = (Add<Text> ("Score"), Add<Text> ("Highscores"), Add<Text> ("Name"), Add<Text> ("SubmitText"));
-		(score.nameTaken, score.submitButton) = (new GameObject ("NameTaken"), Add<Button> ("Submit"));
-		score.submitButton.onClick = score.SubmitName;
+		(score.scoreDisp, score.highScoreDisp, score.nameField, score.submitText, score.nameTaken) = (Add<Text> ("Score"), Add<Text> ("Highscores"), Add<Text> ("Name"), Add<Text> ("SubmitText"), new GameObject ("NameTaken"));
+		(score.submitButton = Add<Button> ("Submit")).onClick = score.SubmitName;
 		Add<LoadLevel> ("Level");
 	}
 
 	public static T One<T> () => Object.FindObjectsOfType<T> ().FirstOrDefault ();
 	public static int Count (string name) => Object.FindObjectsOfType<MeshCollider> ().Count (c => c.name == name);
 
-	// One command, then what the screen shows.
 	public static string Run (string line) {
 		string command = line.Split (' ')[0], rest = line.Substring (command.Length).Trim ();
 		if (command == "hold") {
@@ -69,9 +66,8 @@ public static class Levels {
 			Object.FindObjectsOfType<Button> ().FirstOrDefault (b => b.name == rest && b.interactable)?.onClick ();
 		}
 		for (int i = 0; i < (command == "wait" ? float.Parse (rest) * 60 : 1) && !Application.quit; i++) {
-			long due = System.Environment.TickCount64 + 16;
 			Application.Frame ();
-			Thread.Sleep (paced ? (int)System.Math.Max (0, due - System.Environment.TickCount64) : 0);
+			System.Threading.Thread.Sleep (paced ? 16 : 0);
 		}
 		var (dino, score, hint) = (One<Dinomove> (), One<Highscore> (), One<ControlDisplay> ());
 		return $"level {Application.loadedLevel}  " + (dino != null ? $"time {Time.timeSinceLevelLoad:0.0}  speed {dino.speed:0.0}  maxSpeed {Dinomove.maxSpeed:0.0}  position {dino.transform.position}  fov {One<Camera> ().fieldOfView:0}  chunks {Count ("Chunk")}  crystals {Count ("Crystal")}  hint {hint?.disp.color.a.ToString ("0.00") ?? "gone"}  music {dino.music.isPlaying}"
@@ -80,7 +76,6 @@ public static class Levels {
 
 	static void Main (string[] args) {
 		(autopilot, paced) = (args.Contains ("--autopilot"), true);
-		Register ();
 		Application.LoadLevel (0);
 		for (string line = ""; !Application.quit && line != null; line = System.Console.ReadLine ()) {
 			System.Console.WriteLine (Run (line));

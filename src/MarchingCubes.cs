@@ -6,8 +6,7 @@ using System.Threading;
 using static System.MathF;
 
 /// <summary>
-/// A worker thread builds the cave around the player in chunks of 16 units, by marching tetrahedra:
-/// a step of 2 (lod 0) within two chunks, else 4 (lod 1).
+/// A worker thread builds the cave around the player in chunks by marching tetrahedra, finer near.
 /// </summary>
 public class MarchingCubes : MonoBehaviour {
 
@@ -34,9 +33,7 @@ public class MarchingCubes : MonoBehaviour {
 		MeshData m;
 		while (built.TryDequeue (out m)) {
 			if (m.verts == null) {
-				if (m.chunk.obj != null) {
-					Destroy (m.chunk.obj);
-				}
+				Destroy (m.chunk.obj);
 				continue;
 			}
 			Mesh mesh = new Mesh { vertices = m.verts, triangles = m.tris, uv = m.uvs, uv2 = m.uv2s, colors = m.colors };
@@ -46,7 +43,7 @@ public class MarchingCubes : MonoBehaviour {
 			obj.AddComponent<MeshRenderer> ().material = material;
 			obj.AddComponent<MeshCollider> ().sharedMesh = mesh;
 			for (int i = 0; i < 2; i++) {
-				(Instantiate (crystal, m.pos + m.verts[(int)Random.Range (0, m.verts.Length - 1)], Quaternion.identity) as GameObject).transform.parent = obj.transform;
+				(Instantiate (crystal, m.pos + m.verts[m.verts.Length * i / 2], Quaternion.identity) as GameObject).transform.parent = obj.transform;
 			}
 		}
 	}
@@ -67,7 +64,6 @@ public class MarchingCubes : MonoBehaviour {
 					built.Enqueue (m);
 				}
 			}
-			// Chunks out of view or of another lod go after their replacements.
 			foreach (ChunkData w in chunks.Keys.Except (wanted).ToList ()) {
 				built.Enqueue (new MeshData { chunk = chunks[w] });
 				chunks.Remove (w);
@@ -76,16 +72,14 @@ public class MarchingCubes : MonoBehaviour {
 		}
 	}
 
-	// Solid where positive: a tube of radius 8 around a helix of radius 20 that leans 45 degrees to
-	// leave the origin along +z. The wall is 26 units ahead; no ray inside runs past 61.
+	// Solid where positive: a tube round a helix that leaves the origin.
 	static float Density (Vector3 p) {
-		float y = (p.y + p.z) * 0.7071f, z = (p.z - p.y) * 0.7071f;
-		float dx = p.x - 20 * (Cos (z / 20) - 1), dy = y - 20 * Sin (z / 20);
+		float dx = p.x - 20 * (Cos (p.z / 20) - 1), dy = p.y - 20 * Sin (p.z / 20);
 		return Sqrt (dx * dx + dy * dy) - 8;
 	}
 
 	static MeshData Build (Chunk chunk) {
-		// Coarse chunks reach one cube into their neighbours, so no gap opens between lods.
+		// Coarse chunks reach a cube into their neighbours: no gap opens between lods.
 		int step = 2 << chunk.lod, n = size / step + 2 * chunk.lod;
 		var verts = new List<Vector3> ();
 		for (int i = 0; i < n * n * n; i++) {
@@ -105,8 +99,7 @@ public class MarchingCubes : MonoBehaviour {
 				verts.AddRange (e.Length == 3 ? e : new[] { e[0], e[1], e[3], e[0], e[3], e[2] });
 			}
 		}
-		// Blank art: uv2 carries the lod.
-		return new MeshData (verts.ToArray (), Enumerable.Range (0, verts.Count).ToArray (), chunk.pos, chunk, new Vector2[verts.Count],
-			Enumerable.Repeat (new Vector2 (chunk.lod, 0), verts.Count).ToArray (), chunk.lod, new Color[verts.Count]);
+		var blank = new Vector2[verts.Count];
+		return new MeshData (verts.ToArray (), Enumerable.Range (0, verts.Count).ToArray (), chunk.pos, chunk, blank, blank, chunk.lod, new Color[verts.Count]);
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's UI and image effects, written from the scripts' calls.
+// Stand-in for Unity's UI and image effects.
 namespace UnityEngine.UI {
 	public class Image : Behaviour { public Color color = new(1, 1, 1); }
 	public class Text : Behaviour { public string text = ""; public Color color = new(1, 1, 1); }

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine, written from the scripts' calls. Host side: Application.levels,
-// .Frame, .quit; Input.axes, .down; Button.onClick.
+// Stand-in for the Unity engine, written from the scripts' calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +24,7 @@ public record struct Vector3 (float x, float y, float z) {
 	public static Vector3 operator - (Vector3 a) => V(-a.N);
 	public static Vector3 operator * (Vector3 a, float f) => V(a.N * f);
 	public static Vector3 operator * (Quaternion q, Vector3 v) => V(NV.Transform(v.N, q.q));
-	public static Vector3 Lerp (Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
+	public static Vector3 Lerp (Vector3 a, Vector3 b, float t) => a + (b - a) * Math.Clamp(t, 0, 1);
 	public static Vector3 Slerp (Vector3 a, Vector3 b, float t) => a.magnitude == 0 ? b * t : Quaternion.Slerp(Quaternion.identity, Quaternion.FromToRotation(a, b), t) * a * Mathf.Lerp(1, b.magnitude / a.magnitude, t);
 
 	public static Vector3 RotateTowards (Vector3 a, Vector3 b, float radians, float length) {
@@ -39,9 +38,7 @@ public record struct Vector3 (float x, float y, float z) {
 public record struct Quaternion (NQ q) {
 	public static Quaternion identity => new(NQ.Identity);
 	public static Quaternion operator * (Quaternion a, Quaternion b) => new(a.q * b.q);
-	public static Quaternion Inverse (Quaternion a) => new(NQ.Inverse(a.q));
-	public static Quaternion Euler (Vector3 e) => new(NQ.CreateFromYawPitchRoll(e.y * Mathf.Deg2Rad, e.x * Mathf.Deg2Rad, e.z * Mathf.Deg2Rad));
-	public static Quaternion Slerp (Quaternion a, Quaternion b, float t) => new(NQ.Slerp(a.q, b.q, Mathf.Clamp01(t)));
+	public static Quaternion Slerp (Quaternion a, Quaternion b, float t) => new(NQ.Slerp(a.q, b.q, Math.Clamp(t, 0, 1)));
 	public static float Angle (Quaternion a, Quaternion b) => MathF.Acos(MathF.Min(MathF.Abs(NQ.Dot(a.q, b.q)), 1)) * 2 / Mathf.Deg2Rad;
 	public static Quaternion FromToRotation (Vector3 a, Vector3 b) => new(NQ.Normalize(new(NV.Cross(a.normalized.N, b.normalized.N), 1 + NV.Dot(a.normalized.N, b.normalized.N))));
 
@@ -54,8 +51,7 @@ public static class Mathf {
 	public static float Min (float a, float b) => MathF.Min(a, b);
 	public static float Max (float a, float b) => MathF.Max(a, b);
 	public static float Round (float f) => MathF.Round(f);
-	public static float Clamp01 (float t) => Math.Clamp(t, 0, 1);
-	public static float Lerp (float a, float b, float t) => a + (b - a) * Clamp01(t);
+	public static float Lerp (float a, float b, float t) => a + (b - a) * Math.Clamp(t, 0, 1);
 }
 
 public static class Random {
@@ -67,12 +63,13 @@ public class Object {
 	public static void Destroy (Object o) {
 		if (o is Component c) {
 			c.gameObject.components.Remove(c);
-		} else {
-			GameObject.scene.RemoveAll(g => ((GameObject)o).transform.Tree().Contains(g.transform));
+		} else if (o is GameObject g) {
+			var gone = g.transform.GetComponentsInChildren<Transform>();
+			GameObject.scene.RemoveAll(d => gone.Contains(d.transform));
 		}
 	}
 
-	// Prefabs are inactive objects; a clone of one is active.
+	// A clone of an inactive prefab is active.
 	public static Object Instantiate (Object original, Vector3 position, Quaternion rotation) {
 		var o = (GameObject)original;
 		var g = new GameObject(o.name) { layer = o.layer };
@@ -88,7 +85,7 @@ public class Object {
 		return g;
 	}
 
-	public static T[] FindObjectsOfType<T> () => GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
+	public static T[] FindObjectsOfType<T> () => GameObject.scene.Where(g => g.activeSelf).SelectMany(g => g.components.OfType<T>()).ToArray();
 }
 
 public class GameObject : Object {
@@ -98,7 +95,6 @@ public class GameObject : Object {
 	public int layer;
 	public string name;
 	public bool activeSelf = true;
-	public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
 
 	public GameObject (string name) {
 		this.name = name;
@@ -107,7 +103,6 @@ public class GameObject : Object {
 	}
 
 	public void SetActive (bool value) => activeSelf = value;
-	public T GetComponent<T> () => (T)(object)components.Find(c => c is T);
 
 	public T AddComponent<T> () where T : Component, new() {
 		var c = new T { gameObject = this };
@@ -120,8 +115,8 @@ public class Component : Object {
 	public GameObject gameObject;
 	public string name => gameObject.name;
 	public Transform transform => gameObject.transform;
-	public T GetComponent<T> () => gameObject.GetComponent<T>();
-	public T[] GetComponentsInChildren<T> () => transform.Tree().SelectMany(t => t.gameObject.components.OfType<T>()).ToArray();
+	public T GetComponent<T> () => (T)(object)gameObject.components.Find(c => c is T);
+	public T[] GetComponentsInChildren<T> () => gameObject.components.OfType<T>().Concat(transform.children.SelectMany(c => c.GetComponentsInChildren<T>())).ToArray();
 }
 
 public class Behaviour : Component { public bool enabled = true; }
@@ -129,7 +124,8 @@ public class Behaviour : Component { public bool enabled = true; }
 public class MonoBehaviour : Behaviour {
 	internal bool started;
 	internal Vector3 last;
-	public void Invoke (string method, float seconds) => Application.invokes.Add((this, method, Time.timeSinceLevelLoad + seconds));
+	internal (string method, float time)? invoked;
+	public void Invoke (string method, float seconds) => invoked = (method, Time.timeSinceLevelLoad + seconds);
 
 	internal void Call (string method, params object[] args) {
 		if (enabled && gameObject.components.Contains(this) && GameObject.scene.Contains(gameObject)) {
@@ -144,10 +140,11 @@ public class Transform : Component {
 	internal List<Transform> children = new();
 	Transform p;
 	Quaternion turn => p?.rotation ?? Quaternion.identity;
+	Quaternion back => new(NQ.Inverse(turn.q));
 
 	public Transform parent { get => p; set => SetParent(value); }
-	public Vector3 position { get => (p?.position ?? default) + turn * localPosition; set => localPosition = Quaternion.Inverse(turn) * (value - (p?.position ?? default)); }
-	public Quaternion rotation { get => turn * localRotation; set => localRotation = Quaternion.Inverse(turn) * value; }
+	public Vector3 position { get => (p?.position ?? default) + turn * localPosition; set => localPosition = back * (value - (p?.position ?? default)); }
+	public Quaternion rotation { get => turn * localRotation; set => localRotation = back * value; }
 
 	public void SetParent (Transform parent) {
 		var (pos, rot) = (position, rotation);
@@ -157,10 +154,13 @@ public class Transform : Component {
 		(position, rotation) = (pos, rot);
 	}
 
-	internal IEnumerable<Transform> Tree () => children.ToList().SelectMany(c => c.Tree()).Prepend(this);
 	public Transform Find (string name) => children.Find(c => c.name == name);
 	public void Translate (float x, float y, float z) => position += rotation * new Vector3(x, y, z);
-	public void Rotate (Vector3 euler) => localRotation *= Quaternion.Euler(euler);
+	// Turns about z, then x, then y.
+	public void Rotate (Vector3 e) {
+		e *= Mathf.Deg2Rad;
+		localRotation *= new Quaternion(NQ.CreateFromYawPitchRoll(e.y, e.x, e.z));
+	}
 	public void Rotate (float x, float y, float z) => Rotate(new Vector3(x, y, z));
 	public Vector3 TransformDirection (Vector3 v) => rotation * v;
 	public void LookAt (Transform target, Vector3 up) => rotation = Quaternion.LookRotation(target.position - position, up);
@@ -168,9 +168,8 @@ public class Transform : Component {
 
 public static class Application {
 	public static Action[] levels;
-	public static int loadedLevel = -1, next = -1;
+	public static int loadedLevel, next = -1;
 	public static bool quit;
-	internal static List<(MonoBehaviour b, string method, float time)> invokes = new();
 
 	public static void LoadLevel (int level) => next = level;
 	public static void Quit () => quit = true;
@@ -178,28 +177,28 @@ public static class Application {
 	public static void Frame () {
 		Time.timeSinceLevelLoad += Time.deltaTime;
 		var all = Object.FindObjectsOfType<MonoBehaviour>();
-		foreach (var b in all.Where(b => !b.started)) {
-			(b.started, b.last) = (true, b.transform.position);
-			b.Call("Start");
+		foreach (var b in all) {
+			if (!b.started) {
+				(b.started, b.last) = (true, b.transform.position);
+				b.Call("Start");
+			}
+			b.Call("Update");
 		}
-		Array.ForEach(all, b => b.Call("Update"));
 		Array.ForEach(all, b => b.Call("LateUpdate"));
 		foreach (var b in all) {
-			// The nearest collider that the object crossed since the last frame.
 			var (from, d) = (b.last, b.transform.position - b.last);
 			b.last = b.transform.position;
 			if (Physics.Raycast(from, d, out var hit, d.magnitude)) {
 				b.Call("OnTriggerStay", hit.collider);
 			}
-		}
-		foreach (var i in invokes.Where(i => i.time <= Time.timeSinceLevelLoad).ToList()) {
-			invokes.Remove(i);
-			i.b.Call(i.method);
+			if (b.invoked is (string method, float time) && time <= Time.timeSinceLevelLoad) {
+				b.invoked = null;
+				b.Call(method);
+			}
 		}
 		Input.down.Clear();
 		if (next >= 0) {
 			GameObject.scene.Clear();
-			invokes.Clear();
 			(Time.timeSinceLevelLoad, loadedLevel, next) = (0, next, -1);
 			levels[loadedLevel]();
 		}
@@ -219,7 +218,6 @@ public static class Input {
 	public static bool GetKeyDown (KeyCode key) => down.Contains(key);
 }
 
-// Kept for the run.
 public static class PlayerPrefs {
 	static Dictionary<string, object> prefs = new();
 	public static int GetInt (string key) => (int)prefs.GetValueOrDefault(key, 0);
@@ -231,11 +229,11 @@ public static class PlayerPrefs {
 	public static void DeleteAll () => prefs.Clear();
 }
 
-public class Camera : Behaviour { public Color backgroundColor; public float fieldOfView = 60; }
+public class Camera : Behaviour { public Color backgroundColor; public float fieldOfView; }
 public class AudioClip : Object { }
 public class Material : Object { }
 
-// Animation only changes the look, and nothing is drawn.
+// Nothing is drawn.
 public class Animator : Behaviour { public void SetFloat (string name, float value) { } }
 
 public class AudioSource : Behaviour {
@@ -246,7 +244,7 @@ public class AudioSource : Behaviour {
 	public void Pause () => isPlaying = false;
 }
 
-// A force sets the velocity, whatever the radius; nothing moves the body.
+// Forces only set velocities.
 public class Rigidbody : Component {
 	public bool useGravity;
 	public Vector3 velocity, angularVelocity;
@@ -277,10 +275,10 @@ public static class Physics {
 	// Both faces of a triangle count; colliders are taken unturned.
 	public static bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hit, float max, int layerMask = -1) {
 		hit = default;
-		// The nudges keep a ray along a box's face or a triangle's edge from slipping past.
+		// Nudged off exact faces and edges.
 		var d = direction.normalized.N + new NV(1e-7f);
-		foreach (var g in GameObject.scene.Where(g => (layerMask >> g.layer & 1) != 0 && g.activeInHierarchy)) {
-			if (g.GetComponent<MeshCollider>() is { sharedMesh: Mesh m } c) {
+		foreach (var g in GameObject.scene.Where(g => (layerMask >> g.layer & 1) != 0 && g.activeSelf)) {
+			if (g.transform.GetComponent<MeshCollider>() is { sharedMesh: Mesh m } c) {
 				var t = m.corners ??= m.triangles.Select(i => m.vertices[i].N).ToArray();
 				m.box ??= new[] { t.Aggregate(NV.Min), t.Aggregate(NV.Max) };
 				NV o = (origin - g.transform.position).N, a = (m.box[0] - o) / d, b = (m.box[1] - o) / d, near = NV.Min(a, b), far = NV.Max(a, b);
