@@ -26,7 +26,6 @@ public static class Levels {
 		(dino.autopilot, dino.music, dino.ambience) = (autopilot, Add<AudioSource> ("Music"), Add<AudioSource> ("Ambience"));
 		dino.gameObject.AddComponent<AudioSource> ();
 		dino.DinoAnim = Add<Animator> ("PteranodonGame", dino);
-		Add<MeshFilter> ("Wings", dino.DinoAnim);
 		var broken = Add<MeshFilter> ("BrokenCrystal", null, false);
 		for (int i = 0; i < 4; i++) {
 			Add<Rigidbody> ("Shard", broken).transform.localPosition = Random.insideUnitSphere;
@@ -66,9 +65,8 @@ public static class Levels {
 			Object.FindObjectsOfType<Button> ().FirstOrDefault (b => b.name == rest && b.interactable)?.onClick ();
 		}
 		for (int i = 0; i < (command == "wait" ? float.Parse (rest) * 60 : 1) && !Application.quit; i++) {
-			long due = System.Environment.TickCount64 + 16;
 			Application.Frame ();
-			System.Threading.Thread.Sleep (paced ? (int)System.Math.Max (0, due - System.Environment.TickCount64) : 0);
+			System.Threading.Thread.Sleep (paced ? 16 : 0);
 		}
 		var (dino, score, hint) = (One<Dinomove> (), One<Highscore> (), One<ControlDisplay> ());
 		return $"level {Application.loadedLevel}  " + (dino != null ? $"time {Time.timeSinceLevelLoad:0.0}  speed {dino.speed:0.0}  maxSpeed {Dinomove.maxSpeed:0.0}  position {dino.transform.position}  fov {One<Camera> ().fieldOfView:0}  chunks {Count ("Chunk")}  crystals {Count ("Crystal")}  hint {hint?.disp.color.a.ToString ("0.00") ?? "gone"}  music {dino.music.isPlaying}"

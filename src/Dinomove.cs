@@ -111,13 +111,13 @@ public class Dinomove : MonoBehaviour {
 
 				Physics.Raycast (transform.position, pointAngle, out hit, maxAmt, mask);
 
-				float lodDist = Mathf.Min (maxAmt, hit.distance);
+				float lodDist = Mathf.Min (maxAmt, hit.collider != null ? hit.distance : maxAmt);
 
 				// The second ray hits any layer. If it is nearer than the layer-9 hit, that
 				// direction gets a bonus: at speed 20 with a hit at 50, +60.
 				Physics.Raycast (transform.position, pointAngle, out hit, maxAmt);
 
-				if(hit.distance < lodDist - 1) {
+				if(hit.collider != null && hit.distance < lodDist - 1) {
 					lodDist += Mathf.Max(0, speed*4 - hit.distance)*2;
 				}
 

@@ -156,7 +156,6 @@ public class Transform : Component {
 
 	public Transform Find (string name) => children.Find(c => c.name == name);
 	public void Translate (float x, float y, float z) => position += rotation * new Vector3(x, y, z);
-	// Turns about z, then x, then y.
 	public void Rotate (Vector3 e) {
 		e *= Mathf.Deg2Rad;
 		localRotation *= new Quaternion(NQ.CreateFromYawPitchRoll(e.y, e.x, e.z));
@@ -247,9 +246,9 @@ public class AudioSource : Behaviour {
 // Forces only set velocities.
 public class Rigidbody : Component {
 	public bool useGravity;
-	public Vector3 velocity, angularVelocity;
+	public Vector3 velocity;
 	public void AddExplosionForce (float force, Vector3 at, float radius) => velocity += (transform.position - at).normalized * force;
-	public void AddTorque (Vector3 torque) => angularVelocity += torque;
+	public void AddTorque (Vector3 torque) { }
 }
 
 public class Mesh : Object {

@@ -32,7 +32,6 @@ public class Jobs {
 	public void Flight () {
 		PlayerPrefs.DeleteAll();
 		Assert.Contains("speed 2.1  maxSpeed 2.3", Load(1, "hold Vertical 1;wait 3"));
-		// Flipped without the pref.
 		Assert.True(Dino.transform.position.y > 0);
 	}
 
@@ -75,6 +74,11 @@ public class Jobs {
 
 	[Fact]
 	public void Autopilot () {
+		// No ray hits: the heading holds.
+		Load(1);
+		(Dino.autopilot, Dino.transform.position) = (true, Vector3.up * 500);
+		Run("wait 1");
+		Assert.True(Quaternion.Angle(Quaternion.identity, Dino.transform.rotation) < 1);
 		autopilot = true;
 		Load(1, "wait 12", true);
 		autopilot = false;
