@@ -27,7 +27,6 @@ public class Dinomove : MonoBehaviour {
 	public bool autopilot;
 
 	Vector3 bestRotation = Vector3.zero;
-	Vector3 oldAngle = Vector3.zero;
 
 	void Start () {
 		Cursor.visible = false;
@@ -152,12 +151,6 @@ public class Dinomove : MonoBehaviour {
 			}
 
 			Quaternion newRotation = Quaternion.LookRotation(newLookAngle, transform.TransformDirection(Vector3.up));
-
-			Vector3 direction = transform.TransformDirection (Vector3.forward);
-
-			float angleTurnedThisFrame = Quaternion.Angle (Quaternion.FromToRotation(oldAngle, direction), Quaternion.FromToRotation(direction, newLookAngle));
-
-			oldAngle = direction;
 
 			transform.rotation = newRotation;
 
