@@ -155,7 +155,7 @@ public class Dinomove : MonoBehaviour {
 			transform.rotation = newRotation;
 
 			// The model eases 10% per frame toward a rotation that faces the creature's left.
-			Quaternion tilted = Quaternion.LookRotation (transform.TransformDirection (new Vector3(-1,0,0)), transform.TransformDirection (new Vector3(0,1,0)));
+			Quaternion tilted = Quaternion.LookRotation (transform.TransformDirection (Vector3.left), transform.TransformDirection (Vector3.up));
 
 			DinoAnim.transform.rotation = Quaternion.Slerp(bankAmount, tilted, 0.1f);
 		}
@@ -201,7 +201,7 @@ public class Dinomove : MonoBehaviour {
 			
 			childBody.useGravity = false;
 			
-			childBody.AddExplosionForce(speed*5, transform.position + transform.TransformDirection(new Vector3(0,0,1).normalized * 0.5f), 10);
+			childBody.AddExplosionForce(speed*5, transform.position + transform.TransformDirection(Vector3.forward * 0.5f), 10);
 			
 			childBody.AddTorque(Random.insideUnitSphere * 500);
 		}

@@ -17,6 +17,7 @@ public record struct Vector3 (float x, float y, float z) {
 	public static Vector3 zero => default;
 	public static Vector3 forward => new(0, 0, 1);
 	public static Vector3 up => new(0, 1, 0);
+	public static Vector3 left => new(-1, 0, 0);
 	public float magnitude => N.Length();
 	public Vector3 normalized => magnitude < 1e-5f ? zero : this * (1 / magnitude);
 	public static Vector3 operator + (Vector3 a, Vector3 b) => V(a.N + b.N);
