@@ -22,7 +22,7 @@ public class Dinomove : MonoBehaviour {
 	bool flying = true;
 
 	public AudioSource music, ambience;
-	bool mfp = false;
+	bool musicOn = false;
 
 	public bool autopilot;
 
@@ -42,14 +42,14 @@ public class Dinomove : MonoBehaviour {
 			return;
 		}
 
-		if (mfp) {
+		if (musicOn) {
 			music.pitch = 0.5f + maxSpeed / 75;
 		}
 
 		if (Input.GetKeyDown (KeyCode.P)) {
-			mfp = !mfp;
+			musicOn = !musicOn;
 
-			if(mfp) {
+			if(musicOn) {
 				music.Play();
 				ambience.Pause();
 			}
@@ -92,7 +92,7 @@ public class Dinomove : MonoBehaviour {
 
 			hit.distance = maxAmt;
 
-			int each = 200;
+			int samples = 200;
 
 			float bestScore = 0;
 			float worstScore = maxAmt;
@@ -102,7 +102,7 @@ public class Dinomove : MonoBehaviour {
 
 			// Each frame samples 200 random directions in a cone ahead and scores each one by free
 			// distance.
-			for (int i=0;i<each; i++) {
+			for (int i=0;i<samples; i++) {
 				float x = Random.Range (-1.0f, 1.0f);
 				float y = Random.Range (-1.0f, 1.0f);
 
@@ -110,23 +110,23 @@ public class Dinomove : MonoBehaviour {
 
 				Physics.Raycast (transform.position, pointAngle, out hit, maxAmt, mask);
 
-				float lodDist = Mathf.Min (maxAmt, hit.collider != null ? hit.distance : maxAmt);
+				float directionScore = Mathf.Min (maxAmt, hit.collider != null ? hit.distance : maxAmt);
 
 				// The second ray hits any layer. If it is nearer than the layer-9 hit, that
 				// direction gets a bonus: at speed 20 with a hit at 50, +60.
 				Physics.Raycast (transform.position, pointAngle, out hit, maxAmt);
 
-				if(hit.collider != null && hit.distance < lodDist - 1) {
-					lodDist += Mathf.Max(0, speed*4 - hit.distance)*2;
+				if(hit.collider != null && hit.distance < directionScore - 1) {
+					directionScore += Mathf.Max(0, speed*4 - hit.distance)*2;
 				}
 
-				if(lodDist > bestScore) {
-					bestScore = lodDist;
+				if(directionScore > bestScore) {
+					bestScore = directionScore;
 					bestAngle = pointAngle;
 				}
 
-				if(lodDist < worstScore) {
-					worstScore = lodDist;
+				if(directionScore < worstScore) {
+					worstScore = directionScore;
 					worstAngle = pointAngle;
 				}
 			}
