@@ -14,9 +14,9 @@ public class ControlDisplay : MonoBehaviour {
 		// After two seconds the hint fades at 0.5 alpha per second, so full opacity is gone about
 		// two seconds later.
 		if (Time.timeSinceLevelLoad > 2) {
-			Color ra = disp.color;
-			ra.a -= Time.deltaTime * 0.5f;
-			disp.color = ra;
+			Color color = disp.color;
+			color.a -= Time.deltaTime * 0.5f;
+			disp.color = color;
 
 			if(disp.color.a <= 0) {
 				Dinomove.maxSpeed = 5;
