@@ -19,7 +19,7 @@ public class ControlDisplay : MonoBehaviour {
 			disp.color = color;
 
 			if(disp.color.a <= 0) {
-				Dinomove.maxSpeed = 5;
+				Dinomove.maxSpeed = Dinomove.baseSpeed;
 				Destroy(disp.gameObject);
 				Destroy(this);
 			}
