@@ -6,7 +6,7 @@ using static Levels;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class Jobs {
+public class GameTests {
 	static Dinomove Dino => One<Dinomove>();
 
 	// A fresh level, its cave if asked, then the commands.
