@@ -76,9 +76,9 @@ public class Object {
 		var g = new GameObject(o.name) { layer = o.layer };
 		(g.transform.position, g.transform.rotation) = (position, rotation);
 		foreach (var c in o.components.Where(c => c is not Transform)) {
-			var k = (Component)c.MemberwiseClone();
-			k.gameObject = g;
-			g.components.Add(k);
+			var copy = (Component)c.MemberwiseClone();
+			copy.gameObject = g;
+			g.components.Add(copy);
 		}
 		foreach (var c in o.transform.children) {
 			((GameObject)Instantiate(c.gameObject, position + rotation * c.localPosition, rotation * c.localRotation)).transform.parent = g.transform;
