@@ -188,7 +188,7 @@ public static class Application {
 		foreach (var b in all) {
 			var (from, d) = (b.last, b.transform.position - b.last);
 			b.last = b.transform.position;
-			if (Physics.Raycast(from, d, out var hit, d.magnitude)) {
+			if (d.magnitude > 0 && Physics.Raycast(from, d, out var hit, d.magnitude)) {
 				b.Call("OnTriggerStay", hit.collider);
 			}
 			if (b.invoked is (string method, float time) && time <= Time.timeSinceLevelLoad) {
